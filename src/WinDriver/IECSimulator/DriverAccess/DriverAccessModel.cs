@@ -68,8 +68,7 @@ namespace IECSimulator.DriverAccess
 
         public byte[] ReadFile(string path)
         {
-            int size = 2 * (path.Length + 1);
-            byte[] bp = new byte[size];
+            byte[] bp = new byte[520];
             byte[] bstr = Encoding.Unicode.GetBytes(path);
             bstr.CopyTo(bp, 0);
             var request = new IEXP_UTIL_FILE_PART
@@ -80,9 +79,7 @@ namespace IECSimulator.DriverAccess
             };
 
             byte[] output = new byte[8194];
-            var outPtr = Marshal.AllocHGlobal(8194);
-            var t = wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2423, 0, 0), request, out outPtr);
-            Marshal.Copy(outPtr, output, 0, 8194);
+            var t = wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2423, 0, 0), request, ref output);
             return output;
         }
 
@@ -122,7 +119,8 @@ namespace IECSimulator.DriverAccess
         {
             public long offset; //file offset to read starting from
             public uint length; //number of bytes to read
-            public byte[] path;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 520)]
+            public byte[] path; // MAX_PATH WCHARs
         }
 
     }
