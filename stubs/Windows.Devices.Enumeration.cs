@@ -1,6 +1,7 @@
 // Stand-in for the Windows Runtime's Windows.Devices.Enumeration, which does not run on Linux.
 // It lists the devices of the driver stand-in (win32.c beside this file) under the folder named
 // by IECSIM_DEVICES and reads the properties that the stand-in driver keeps in each device's folder.
+// IECSIM_LISTING_MS, where set, is how many milliseconds the listing takes, as on a slow machine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,7 +46,8 @@ namespace Windows.Devices.Enumeration
             var keys = additionalProperties.Distinct().ToList();
             var classGuid = Regex.Match(aqsFilter, "System\\.Devices\\.InterfaceClassGuid:=\"(\\{[^}]+\\})\"").Groups[1].Value;
             var root = Environment.GetEnvironmentVariable("IECSIM_DEVICES");
-            return new DeviceInformationOperation(Task.Run(() =>
+            int.TryParse(Environment.GetEnvironmentVariable("IECSIM_LISTING_MS"), out var listingTime);
+            return new DeviceInformationOperation(Task.Delay(listingTime).ContinueWith(listing =>
                 (IReadOnlyList<DeviceInformation>)(classGuid.Length == 0 || !Directory.Exists(root)
                     ? new List<DeviceInformation>()
                     : Directory.GetDirectories(root)
@@ -92,14 +94,33 @@ namespace Windows.Devices.Enumeration
         }
 
         /// <summary>
-        /// Gets the devices found, waiting for the listing to end.
+        /// Gets the devices found.
         /// </summary>
         /// <returns>
         /// The devices found.
         /// </returns>
+        /// <exception cref="InvalidOperationException">
+        /// The listing has not ended yet.
+        /// </exception>
         public IReadOnlyList<DeviceInformation> GetResults()
         {
+            if (!this.task.IsCompleted)
+            {
+                throw new InvalidOperationException("A method was called at an unexpected time.");
+            }
+
             return this.task.Result;
+        }
+
+        /// <summary>
+        /// Gives the listing as a task, to wait for its end.
+        /// </summary>
+        /// <returns>
+        /// The task whose result is the devices found.
+        /// </returns>
+        public Task<IReadOnlyList<DeviceInformation>> AsTask()
+        {
+            return this.task;
         }
     }
 }

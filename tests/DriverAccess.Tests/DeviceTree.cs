@@ -54,6 +54,7 @@ namespace IECSimulator.DriverAccess.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("IECSIM_DEVICES", null);
+            Environment.SetEnvironmentVariable("IECSIM_LISTING_MS", null);
             Directory.Delete(this.Root, true);
         }
     }

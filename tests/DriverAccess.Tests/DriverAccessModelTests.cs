@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -27,11 +29,13 @@ namespace IECSimulator.DriverAccess.Tests
                 Assert.Equal(42u, access.ReadProperty(3));
                 Assert.Equal("template", access.ReadProperty(4));
                 Assert.Null(access.ReadProperty(5));
+                Environment.SetEnvironmentVariable("IECSIM_LISTING_MS", "1500");
+                Assert.Equal(42u, access.ReadProperty(3));
             }
         }
 
         [Fact]
-        public void ReadsTheStartOfAFileAndZerosWhereThereIsNone()
+        public void ReadsTheStartOfAFileAndFailsWhereThereIsNone()
         {
             using (var tree = new DeviceTree("0001"))
             {
@@ -45,7 +49,7 @@ namespace IECSimulator.DriverAccess.Tests
                 Assert.Equal(8194, output.Length);
                 Assert.Equal(content, output.Take(content.Length));
                 Assert.All(output.Skip(content.Length), b => Assert.Equal(0, b));
-                Assert.All(access.ReadFile(file + ".missing"), b => Assert.Equal(0, b));
+                Assert.Equal(2, Assert.Throws<Win32Exception>(() => access.ReadFile(file + ".missing")).NativeErrorCode);
             }
         }
     }

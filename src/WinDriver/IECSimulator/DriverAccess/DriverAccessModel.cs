@@ -1,6 +1,7 @@
 using Windows.Devices.Enumeration;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -80,6 +81,8 @@ namespace IECSimulator.DriverAccess
 
             byte[] output = new byte[8194];
             var t = wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2423, 0, 0), request, ref output);
+            if (t != 0)
+                throw new Win32Exception((int)t);
             return output;
         }
 
@@ -94,7 +97,7 @@ namespace IECSimulator.DriverAccess
             };
 
             var task = DeviceInformation.FindAllAsync(aqsFilter, requestedProperties);
-            Task.Delay(1000).Wait();
+            task.AsTask().Wait();
             var deviceInformation = task.GetResults().FirstOrDefault();
             if (deviceInformation.Properties.ContainsKey(wpdProperty))
                 return deviceInformation.Properties[wpdProperty];
