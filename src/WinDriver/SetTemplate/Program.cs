@@ -22,12 +22,13 @@ namespace SetTemplate
                     if (access.ReadProperty(10) != null)
                     {
                         var str = access.ReadProperty(10).ToString();
-                        if (!string.IsNullOrEmpty(str)) {
+                        if (!string.IsNullOrEmpty(str))
+                        {
                             return 0;
-                        };                         
-                    };
+                        }
+                    }
                     template = 1;
-                };
+                }
 
                 access.WriteProperty(template, 10);
 
@@ -36,7 +37,7 @@ namespace SetTemplate
                 if (!(b is uint) || (uint)b != template)
                 {
                     return -2;
-                };
+                }
 
                 return 0;
 

@@ -35,7 +35,7 @@ namespace IECSimulator.DriverAccess
             else
             {
                 return 0;
-            };
+            }
 
         }
 
@@ -45,7 +45,7 @@ namespace IECSimulator.DriverAccess
             if (firstBuffer == null || secondBuffer == null)
             {
                 return null;
-            };
+            }
             byte[] dstBuffer = new byte[firstBuffer.Length + secondBuffer.Length];
 
             for (int i = 0; i < firstBuffer.Length; i++)
@@ -53,14 +53,14 @@ namespace IECSimulator.DriverAccess
 
                 dstBuffer[i] = firstBuffer[i];
 
-            };
+            }
 
             for (int i = 0; i < secondBuffer.Length; i++)
             {
 
                 dstBuffer[i + firstBuffer.Length] = secondBuffer[i];
 
-            };
+            }
 
             return dstBuffer;
 

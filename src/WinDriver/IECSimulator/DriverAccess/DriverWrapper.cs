@@ -146,16 +146,13 @@ namespace IECSimulator.DriverAccess
 
                     safeHandle = this.wrapper.OpenDriver(this.driverName);
 
-                    if (safeHandle == null || safeHandle.IsInvalid || safeHandle.IsClosed)
-                    {
-                    }
-                    else
+                    if (safeHandle != null && !safeHandle.IsInvalid && !safeHandle.IsClosed)
                     {
                         /* to the caller */
                         resultHandle = safeHandle;
                         /* avoid disposing */
                         safeHandle = null;
-                    };
+                    }
 
                 }
                 catch (Exception)
