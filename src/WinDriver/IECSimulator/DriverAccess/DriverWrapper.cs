@@ -1,4 +1,3 @@
-using IECSimulator.DriverAccess;
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -103,28 +102,18 @@ namespace IECSimulator.DriverAccess
                  IntPtr overlapped)
             {
 
-            long result = 0;
-                try
+                using (var handle = this.TryOpenHandle())
                 {
-                    using (var handle = this.TryOpenHandle())
-                    {
-                        result = this.wrapper.DeviceIOControl(
-                                handle,
-                                functionId,
-                                inputBuffer,
-                                inputBufferSize,
-                                ref outBuffer,
-                                outBufferSize,
-                                ref bytesReturned,
-                                overlapped);
-                    }
+                    return this.wrapper.DeviceIOControl(
+                            handle,
+                            functionId,
+                            inputBuffer,
+                            inputBufferSize,
+                            ref outBuffer,
+                            outBufferSize,
+                            ref bytesReturned,
+                            overlapped);
                 }
-                catch (Exception)
-                {
-                    throw;
-                }
-            _ = outBuffer;
-                return result;
             }
 
             private bool TryInitialize()
