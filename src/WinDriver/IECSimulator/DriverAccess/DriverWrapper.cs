@@ -6,7 +6,6 @@ using System.Threading;
 
 namespace IECSimulator.DriverAccess
 {
-    using SafeFileHandle = System.Runtime.InteropServices.SafeHandle;
         /// <summary>
         /// A wrapper for a device driver.
         /// </summary>
@@ -124,11 +123,11 @@ namespace IECSimulator.DriverAccess
                 }
             }
 
-            private SafeFileHandle TryOpenHandle()
+            private SafeHandle TryOpenHandle()
             {
 
-                SafeFileHandle safeHandle = null;
-                SafeFileHandle resultHandle = null;
+                SafeHandle safeHandle = null;
+                SafeHandle resultHandle = null;
 
                 try
                 {

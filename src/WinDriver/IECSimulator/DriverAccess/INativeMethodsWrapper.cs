@@ -1,9 +1,8 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace IECSimulator.DriverAccess
 {
-    using SafeHandle = System.Runtime.InteropServices.SafeHandle;
-
     public interface INativeMethodsWrapper
     {
         SafeHandle CreateFile(

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace IECSimulator.DriverAccess
 {
-    using SafeFileHandle = System.Runtime.InteropServices.SafeHandle;
     /// <summary>
     /// Native method wrapper extensions.
     /// </summary>
@@ -24,7 +23,7 @@ namespace IECSimulator.DriverAccess
         /// <exception cref="ArgumentNullException">
         /// <paramref name="wrapper"/> is null.
         /// </exception>
-        public static SafeFileHandle OpenDriver(
+        public static SafeHandle OpenDriver(
             this INativeMethodsWrapper wrapper,
             string driverName)
         {

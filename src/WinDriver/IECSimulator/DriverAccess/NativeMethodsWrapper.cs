@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace IECSimulator.DriverAccess
 {
-    using SafeHandle = System.Runtime.InteropServices.SafeHandle;
     /// <summary>
     /// A wrapper for the native methods.
     /// </summary>
