@@ -48,7 +48,7 @@ namespace IECSimulator.DriverAccess
                 value = str
             };
 
-            return wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2385, 0, 0), request);
+            return wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2385, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess), request);
         }
 
         public long WriteProperty(int property, byte pid)
@@ -64,7 +64,7 @@ namespace IECSimulator.DriverAccess
                 value = str
             };
 
-            return wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2385, 0, 0), request);
+            return wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2385, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess), request);
         }
 
         public byte[] ReadFile(string path)
@@ -80,7 +80,7 @@ namespace IECSimulator.DriverAccess
             };
 
             byte[] output = new byte[8194];
-            var t = wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2423, 0, 0), request, ref output);
+            var t = wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2423, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess), request, ref output);
             if (t != 0)
                 throw new Win32Exception((int)t);
             return output;
