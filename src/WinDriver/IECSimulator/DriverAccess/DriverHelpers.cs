@@ -68,7 +68,7 @@ namespace IECSimulator.DriverAccess
 
         public static uint ControlCode(uint deviceType, uint function, uint method, uint access)
         {
-            return ((deviceType) << 16) | ((access) << 14) | ((function) << 2) | (method);
+            return (deviceType << 16) | (access << 14) | (function << 2) | method;
         }
 
         public static uint CreateCode(uint function)

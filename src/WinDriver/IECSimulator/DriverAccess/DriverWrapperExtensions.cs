@@ -124,14 +124,13 @@ namespace IECSimulator.DriverAccess
                 throw new ArgumentNullException("returnBuffer");
             }
 
-            long result = 0;
             var inputBufferSize = (uint)(input == null ? 0 : Marshal.SizeOf(input));
             uint returned = 0;
             var inputBuffer = input == null
                               ? new byte[0]
                               : StructSerializer.RawSerialize(input);
-            var outputBufferSize = (uint)(returnBuffer == null ? 0 : returnBuffer.Length);
-            result = wrapper.DeviceIOControl(
+            var outputBufferSize = (uint)returnBuffer.Length;
+            return wrapper.DeviceIOControl(
                 function,
                 inputBuffer,
                 inputBufferSize,
@@ -139,7 +138,6 @@ namespace IECSimulator.DriverAccess
                 outputBufferSize,
                 ref returned,
                 IntPtr.Zero);
-            return result;
 
         }
 
@@ -172,7 +170,6 @@ namespace IECSimulator.DriverAccess
                 throw new ArgumentNullException("wrapper");
             }
 
-            output = default(T);
             return DriverWrapperExtensions.DeviceIOControl<T>(wrapper, function, null, out output);
 
         }

@@ -33,7 +33,7 @@ namespace IECSimulator.DriverAccess
                 throw new ArgumentNullException("wrapper");
             }
 
-            var result = wrapper.CreateFile(
+            return wrapper.CreateFile(
                     driverName,
                     DriverHelpers.GenericRead | DriverHelpers.GenericWrite,
                     DriverHelpers.FileShareRead | DriverHelpers.FileShareWrite,
@@ -41,7 +41,6 @@ namespace IECSimulator.DriverAccess
                     DriverHelpers.OpenExisting,
                     DriverHelpers.FileAttributeNormal,
                     IntPtr.Zero);
-            return result;
 
         }
     }
