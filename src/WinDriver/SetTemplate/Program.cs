@@ -32,9 +32,9 @@ namespace SetTemplate
 
                 access.WriteProperty(template, 10);
 
-                var b = access.ReadProperty(10);
+                var stored = access.ReadProperty(10);
 
-                if (!(b is uint) || (uint)b != template)
+                if (!(stored is uint) || (uint)stored != template)
                 {
                     return -2;
                 }

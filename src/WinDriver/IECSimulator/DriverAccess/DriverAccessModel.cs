@@ -34,17 +34,17 @@ namespace IECSimulator.DriverAccess
 
         public long WriteProperty(string property, byte pid)
         {
-            byte[] str = new byte[256];
+            byte[] buffer = new byte[256];
             int size = 2 * (property.Length + 1);
-            byte[] bstr = Encoding.Unicode.GetBytes(property);
-            bstr.CopyTo(str, 0);
+            byte[] encoded = Encoding.Unicode.GetBytes(property);
+            encoded.CopyTo(buffer, 0);
             var request = new IEXP_SETPROP_REQ
             {
                 guid = Guid.NewGuid(),
                 pid = pid,
                 type = 18,
                 size = size,
-                value = str
+                value = buffer
             };
 
             return wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2385, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess), request);
@@ -52,15 +52,15 @@ namespace IECSimulator.DriverAccess
 
         public long WriteProperty(int property, byte pid)
         {
-            byte[] str = new byte[256];
-            BitConverter.GetBytes(property).CopyTo(str, 0);
+            byte[] buffer = new byte[256];
+            BitConverter.GetBytes(property).CopyTo(buffer, 0);
             var request = new IEXP_SETPROP_REQ
             {
                 guid = Guid.NewGuid(),
                 pid = pid,
                 type = 7,
                 size = 4,
-                value = str
+                value = buffer
             };
 
             return wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2385, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess), request);
@@ -68,20 +68,20 @@ namespace IECSimulator.DriverAccess
 
         public byte[] ReadFile(string path)
         {
-            byte[] bp = new byte[520];
-            byte[] bstr = Encoding.Unicode.GetBytes(path);
-            bstr.CopyTo(bp, 0);
+            byte[] buffer = new byte[520];
+            byte[] encoded = Encoding.Unicode.GetBytes(path);
+            encoded.CopyTo(buffer, 0);
             var request = new IEXP_UTIL_FILE_PART
             {
                 length = 8192,
                 offset = 0,
-                path = bp
+                path = buffer
             };
 
             byte[] output = new byte[8194];
-            var t = wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2423, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess), request, ref output);
-            if (t != 0)
-                throw new Win32Exception((int)t);
+            var result = wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 2423, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess), request, ref output);
+            if (result != 0)
+                throw new Win32Exception((int)result);
             return output;
         }
 
