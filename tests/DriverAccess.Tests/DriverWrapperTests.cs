@@ -7,9 +7,9 @@ namespace IECSimulator.DriverAccess.Tests
 {
     public class DriverWrapperTests
     {
-        private static readonly uint SetProperty = DriverHelpers.ControlCode(40000, 2385, 0, 0);
+        private static readonly uint SetProperty = DriverHelpers.ControlCode(40000, 2385, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess);
 
-        private static readonly uint ReadFilePart = DriverHelpers.ControlCode(40000, 2423, 0, 0);
+        private static readonly uint ReadFilePart = DriverHelpers.ControlCode(40000, 2423, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess);
 
         [Fact]
         public void EachFormReturnsZeroOrTheWin32Error()
@@ -23,7 +23,7 @@ namespace IECSimulator.DriverAccess.Tests
                 var buffer = new byte[3];
 
                 Assert.True(wrapper.IsValid);
-                Assert.Equal(1, wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 1, 0, 0)));
+                Assert.Equal(1, wrapper.DeviceIOControl(DriverHelpers.ControlCode(40000, 1, DriverHelpers.MethodBuffered, DriverHelpers.FileAnyAccess)));
                 Assert.Equal(87, wrapper.DeviceIOControl(SetProperty));
                 Assert.Equal(0, wrapper.DeviceIOControl(SetProperty, property));
                 Assert.Equal(0, wrapper.DeviceIOControl(ReadFilePart, Part(file), ref buffer));
